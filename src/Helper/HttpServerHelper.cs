@@ -75,6 +75,18 @@ namespace Socket测试工具
                 case "/gh/doorsignal":
                     result = getData.doorsignal(body);
                     break;
+                case "/gh/setlight":
+                    result = getData.SetLight(dict);
+                    break;
+                case "/gh/getgrouplist":
+                    result = getData.GetGroupList();
+                    break;
+                case "/gh/setalllight":
+                    result = getData.SetAllLight(dict);
+                    break;
+                case "/gh/setdoor":
+                    result = getData.SetDoor(dict);
+                    break;
                 default:
                     e.Context.Response.StatusCode = "404";
                     break;
