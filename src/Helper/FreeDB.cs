@@ -23,6 +23,7 @@ namespace Socket测试工具.Tools
                     {
                         DbConnectionString = result.Groups[1].Value;
                     }
+                    fsql = new FreeSqlBuilder().UseConnectionString(DataType.SqlServer, DbConnectionString).Build();
          
                 }
 

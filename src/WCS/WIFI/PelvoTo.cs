@@ -696,6 +696,7 @@ namespace Socket测试工具
                             }
                         }
                         Thread.Sleep(1000);
+                        param.ForEach(t => freeDB.Update(t).ExecuteAffrows());
                     }
                     catch (Exception ex)
                     {
@@ -748,6 +749,10 @@ namespace Socket测试工具
 
             UpdateToDB();
 
+            UpdateToMWS();
+
+            UpdateToAGVCenter();
+
         }
 
         private void Service_Received(SocketClient client, ByteBlock byteBlock, IRequestInfo requestInfo)
@@ -781,7 +786,8 @@ namespace Socket测试工具
                         this.MonitorBtn(station);
 
                         //监听信号灯
-                        this.MonitorLight(station);
+                        if (FormMain.appConfig.MonitorLight)
+                            this.MonitorLight(station);
                     }
                     catch (Exception ex)
                     {
