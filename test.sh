@@ -5,5 +5,6 @@ cd "$(dirname "$0")"
 ./deps.sh
 python3 stubs/sqlserver.py stubs/seed.sql > /tmp/sqlserver-test.log 2>&1 &
 sql=$!
+for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.1; done
 trap 'kill $sql 2>/dev/null' EXIT
 xvfb-run -a dotnet test Socket测试工具.sln
