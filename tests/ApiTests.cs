@@ -79,11 +79,14 @@ namespace Tests
             using (var m = new Module(Door, "001000"))//传感器灭，开门到位
             {
                 Util.WaitFor(() => Util.Station(Door).stationDetials[2].status == 1);
+                m.AnswerRead = false;//开门要等回显，停答读帧免得读帧应答被当作回显
+                System.Threading.Thread.Sleep(300);
                 var res = Util.Json("/gh/doorsignal", open);
                 Assert.Equal("开门到位", (string)res["message"]);
                 Assert.Equal(2, (int)res["data"]);
                 Assert.True(m.Wrote(PelvoToHandle.WriteData(true, 0)));
 
+                m.AnswerRead = true;
                 m.SetInputs("100000");//传感器亮，门未到位
                 Util.WaitFor(() => Util.Station(Door).stationDetials[0].status == 1);
                 Assert.Equal(3, (int)Util.Json("/gh/doorsignal", open)["data"]);

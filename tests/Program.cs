@@ -46,19 +46,23 @@ namespace Tests
     public class Module : IDisposable
     {
         private readonly TcpClient tcp;
+        private readonly string ip;
         public bool[] Inputs = new bool[6];
         public bool[] Lights = new bool[6];
         public List<byte[]> Writes = new List<byte[]>();
         public Func<byte[], byte[]> Reply = frame => frame;
         public bool AnswerRead = true;
+        private bool polled;
 
         public Module(string ip, string inputs = "000000")
         {
             SetInputs(inputs);
+            this.ip = ip;
             tcp = new TcpClient(new IPEndPoint(IPAddress.Parse(ip), 0));
             tcp.Connect("127.0.0.1", 8899);
             new Thread(Loop) { IsBackground = true }.Start();
-            Util.WaitFor(() => FormMain.pelvoTo.IPs.Contains(ip));
+            Util.WaitFor(() => polled);//已应答读帧即已接入
+            Thread.Sleep(200);
         }
 
         public void SetInputs(string inputs) => Inputs = inputs.Select(c => c == '1').ToArray();
@@ -78,6 +82,7 @@ namespace Tests
                         byte xx = 0;
                         for (int j = 0; j < 6; j++) if (!Inputs[j]) xx |= (byte)(1 << j);
                         s.Write(new byte[] { 1, 1, 1, xx, 0x3D, 0xC9 }, 0, 6);
+                        polled = true;
                         continue;
                     }
                     lock (Writes) Writes.Add((byte[])frame.Clone());
@@ -93,7 +98,11 @@ namespace Tests
 
         public bool Wrote(byte[] frame) { lock (Writes) return Writes.Any(w => w.SequenceEqual(frame)); }
 
-        public void Dispose() => tcp.Close();
+        public void Dispose()
+        {
+            tcp.Close();
+            Util.WaitFor(() => !FormMain.pelvoTo.IPs.Contains(ip));//程序已断开该模块
+        }
     }
 
     /// <summary>

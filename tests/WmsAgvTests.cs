@@ -22,7 +22,7 @@ namespace Tests
                 JToken site;
                 lock (wms.Bodies) site = JArray.Parse(wms.Bodies.Last(b => b.Contains("Z01")))[0];
                 Assert.Equal(("Z01", "ZJLK01托盘光电", 1, 1), ((string)site["wareHouseCode"], (string)site["locationCode"], (int)site["siteState"], (int)site["siteStatus"]));
-                lock (wms.Bodies) Assert.Contains("[]", wms.Bodies);//F01 无负极立库
+                Util.WaitFor(() => { lock (wms.Bodies) return wms.Bodies.Contains("[]"); });//F01 无负极立库
             }
         }
 
@@ -72,6 +72,7 @@ namespace Tests
                     Util.Station(ip).btnRequestTime = DateTime.MinValue;
                     count = calls();
                     Util.WaitFor(() => calls() > count);
+                    Thread.Sleep(300);//等这次调用处理完
                     m.Lights[2] = true;
                     Util.Station(ip).btnRequestTime = DateTime.MinValue;
                     count = calls();

@@ -99,11 +99,11 @@ namespace SqlSugar
         }
     }
 
-    // Lambda -> T-SQL：参数的成员即列；==、!=、&&、||；其余（闭包、常量、方法调用）求值成参数
+    // Lambda -> T-SQL：参数的成员即列；==、&&；其余（闭包、常量、方法调用）求值成参数
     internal static class SugarExpr
     {
         static readonly Dictionary<ExpressionType, string> Ops = new Dictionary<ExpressionType, string> {
-            [ExpressionType.Equal] = "=", [ExpressionType.NotEqual] = "<>", [ExpressionType.AndAlso] = "AND", [ExpressionType.OrElse] = "OR" };
+            [ExpressionType.Equal] = "=", [ExpressionType.AndAlso] = "AND" };
 
         static Expression Strip(Expression e) => e.NodeType == ExpressionType.Convert ? Strip(((UnaryExpression)e).Operand) : e;
 
