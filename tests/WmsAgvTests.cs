@@ -38,13 +38,13 @@ namespace Tests
             });
         }
 
-        // 按钮按下：按 AGV 调度的应答开关 lightInfo[2]；切卷不按应答 2 关灯，切卷与普通按钮请求后 13 秒内不再请求
+        // 按钮按下：按 AGV 调度的应答开关 lightInfo[2]；切卷不按应答 2 关灯，按钮一直按着时请求后 13 秒内不再请求
         [Theory]
-        [InlineData("127.0.0.11", "110000", "ZJLK01", true, false)]
-        [InlineData("127.0.0.12", "100001", "ZJGF01", true, false)]
-        [InlineData("127.0.0.14", "110000", "ZJQJ01", false, true)]
-        [InlineData("127.0.0.15", "110000", "FJFT01", true, true)]
-        public void 呼叫按钮请求AGV调度(string ip, string inputs, string address, bool offOnCancel, bool waits13s)
+        [InlineData("127.0.0.11", "110000", "ZJLK01", true)]
+        [InlineData("127.0.0.12", "100001", "ZJGF01", true)]
+        [InlineData("127.0.0.14", "110000", "ZJQJ01", false)]
+        [InlineData("127.0.0.15", "110000", "FJFT01", true)]
+        public void 呼叫按钮请求AGV调度(string ip, string inputs, string address, bool offOnCancel)
         {
             AddStation("正极切卷缓存架", "127.0.0.14", "ZJQJ01上料");
             AddStation("负极分条缓存架", "127.0.0.15", "FJFT01");
@@ -59,7 +59,7 @@ namespace Tests
                     Util.WaitFor(() => m.Lights[2]);
                     lock (agv.Bodies) Assert.Equal("{\"data\":\"" + address + "\"}", agv.Bodies[0]);
                     Thread.Sleep(2500);
-                    Assert.Equal(waits13s, calls() == 1);
+                    Assert.Equal(1, calls());
 
                     answer = 2;
                     Util.Station(ip).btnRequestTime = DateTime.MinValue;

@@ -278,6 +278,7 @@ namespace Socket测试工具
                             {
                                 var address = btnStationDetial2.agvAddress.Replace("上料按钮", "");
                                 WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new c<string>(address));
+                                station.btnRequestTime = DateTime.Now;
                                 if (response.status)
                                 {
                                     if (Convert.ToInt32(response.data) == 1)
@@ -316,6 +317,7 @@ namespace Socket测试工具
                         {
                             var address = btnStationDetial2.agvAddress.Replace("按钮", "");
                             WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new c<string>(address));
+                            station.btnRequestTime = DateTime.Now;
 
                             if (response.status)
                             {
