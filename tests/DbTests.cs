@@ -31,13 +31,19 @@ namespace Tests
         [Fact]
         public void 立库缓存架状态写库()
         {
-            using (var m = new Module(LK, "100000"))
+            //没有托盘光电的缓存架排在前面，不挡其他站点写库
+            FormMain.stationInfos.Insert(0, new StationInfo { group = "负极切卷缓存架", ip = "127.0.0.16", stationDetials = new[] { new StationDetial { lightIndex = 5, stationIndex = 99, agvAddress = "FJQJ01上料按钮" } }.ToList() });
+            try
             {
-                Util.WaitFor(() => (string)Location("ZJLK01")["location_state"] == "LocationState_Stored" && (int)Location("ZJLK01")["tpgd"] == 1);
-                m.SetInputs("000000");
-                Util.WaitFor(() => (string)Location("ZJLK01")["location_state"] == "LocationState_Empty" && (int)Location("ZJLK01")["tpgd"] == 0);
-                Assert.True((DateTime.Now - (DateTime)Location("ZJLK01")["wireless_time"]).TotalSeconds < 5);
+                using (var m = new Module(LK, "100000"))
+                {
+                    Util.WaitFor(() => (string)Location("ZJLK01")["location_state"] == "LocationState_Stored" && (int)Location("ZJLK01")["tpgd"] == 1);
+                    m.SetInputs("000000");
+                    Util.WaitFor(() => (string)Location("ZJLK01")["location_state"] == "LocationState_Empty" && (int)Location("ZJLK01")["tpgd"] == 0);
+                    Assert.True((DateTime.Now - (DateTime)Location("ZJLK01")["wireless_time"]).TotalSeconds < 5);
+                }
             }
+            finally { FormMain.stationInfos.RemoveAll(t => t.ip == "127.0.0.16"); }
         }
 
         [Fact]

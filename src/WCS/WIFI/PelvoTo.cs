@@ -453,6 +453,7 @@ namespace Socket测试工具
                             foreach (StationInfo station in FormMain.stationInfos.Where(t => t.group.Contains("缓存架")))
                             {
                                 var stationDetial = station.stationDetials.FirstOrDefault(t => t.stationIndex == 6);
+                                if (stationDetial == null) { continue; }
                                 var address = stationDetial.agvAddress.Replace("托盘光电", "");
                                 var wareLoacation = db.Queryable<base_ware_location>().First(v => v.upper_code == address);
                                 if (wareLoacation == null)
