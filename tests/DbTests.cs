@@ -135,6 +135,10 @@ namespace Tests
             LoctionService.locationUpdateGD("TEST01", "LocationState_Empty", 0, 0, 1, 0, 1, "光电");
             found = LoctionService.lcotionFind("TEST01");
             Assert.Equal(("LocationState_Empty", 0, 0, 1, 0, 1, "光电"), (found.location_state, found.tpgd, found.gd1, found.gd2, found.gd3, found.gd4, found.created_user));
+
+            //读取失败要让调用方知道，不当作空料位
+            Row("update base_ware_location set task=NULL where upper_code='TEST01'");
+            Assert.ThrowsAny<Exception>(() => LoctionService.lcotionFind("TEST01"));
         }
     }
 }

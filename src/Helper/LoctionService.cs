@@ -60,6 +60,7 @@ namespace Socket测试工具
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine("查询线路信息失败");
+                throw;
             }
             finally
             {
@@ -95,6 +96,7 @@ namespace Socket测试工具
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine("修改距离失败");
+                throw;
             }
             finally
             {
@@ -121,6 +123,7 @@ namespace Socket测试工具
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine("修改距离失败");
+                throw;
             }
             finally
             {
@@ -151,6 +154,7 @@ namespace Socket测试工具
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine("修改距离失败");
+                throw;
             }
             finally
             {
@@ -183,6 +187,7 @@ namespace Socket测试工具
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine("修改距离失败");
+                throw;
             }
             finally
             {
