@@ -140,5 +140,17 @@ namespace Tests
             Row("update base_ware_location set task=NULL where upper_code='TEST01'");
             Assert.ThrowsAny<Exception>(() => LoctionService.lcotionFind("TEST01"));
         }
+
+        [Fact]
+        public void 事务锁标志挡住重入()
+        {
+            int loc = 0, runs = 0;
+            string msg = WCSService.TryCachHelper.TryTranExecute(db =>
+            {
+                runs++;
+                WCSService.TryCachHelper.TryTranExecute(d => runs++, ref loc);
+            }, ref loc);
+            Assert.Equal(("", 1, 0), (msg, runs, loc));
+        }
     }
 }

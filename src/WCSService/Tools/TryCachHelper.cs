@@ -128,7 +128,7 @@ namespace WCSService
             return msg;
         }
 
-        public static string TryTranExecute(Action<SqlSugarClient> action, int loc)
+        public static string TryTranExecute(Action<SqlSugarClient> action, ref int loc)
         {
             string msg = string.Empty;
             if (Interlocked.Exchange(ref loc, 1) == 0)
