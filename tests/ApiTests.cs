@@ -101,6 +101,19 @@ namespace Tests
             var offline = Util.Json("/gh/doorsignal", open);
             Assert.False((bool)offline["status"]);
             Assert.Contains("写入掉线", (string)offline["message"]);
+            //其他门：关着时开门，写入后到位
+            FormMain.stationInfos.Add(new StationInfo { group = "组装风铃门后门", ip = "127.0.0.16", isLight = true, stationDetials = new[] { new StationDetial { lightIndex = 2, stationIndex = 6, agvAddress = "ZZFLM02开门到位" } }.ToList() });
+            try
+            {
+                using (var m = new Module("127.0.0.16") { AnswerRead = false })
+                {
+                    var doorInfo = Util.Station("127.0.0.16").stationDetials[0];
+                    m.Reply = f => { doorInfo.status = 1; return f; };
+                    var res = Util.Json("/gh/doorsignal", open.Replace("前门", "后门"));
+                    Assert.Equal(("开门到位", 2), ((string)res["message"], (int)res["data"]));
+                }
+            }
+            finally { FormMain.stationInfos.RemoveAll(t => t.ip == "127.0.0.16"); }
         }
 
         [Fact]

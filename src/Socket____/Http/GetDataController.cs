@@ -210,7 +210,7 @@ namespace Socket测试工具.Http
                             {
                                 webResponse.Success(3, "门未到位");
                             }
-                            else { return JsonConvert.SerializeObject(webResponse); }
+                            else { webResponse.Success(2, "开门到位"); }
                         }
                         
                     }
