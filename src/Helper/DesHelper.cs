@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -8,8 +9,8 @@ namespace Socket测试工具.Tools
 {
     public class DesHelper
     {
-        static string Key = "CHANGEME";//密钥，必须为8位  
-        static string Iv = "IVCHANGE";//向量，必须为8位,可为空
+        static string Key = ConfigurationManager.AppSettings["DesKey"];//密钥，必须为8位，在 App.config 中配置
+        static string Iv = ConfigurationManager.AppSettings["DesIv"];//向量，必须为8位,可为空
         /// <summary>
         /// DES解密字符串
         /// </summary>
