@@ -277,7 +277,7 @@ namespace Socket测试工具
                             if (btnStationDetial2.status == 1 && stationDetial.status == 1)
                             {
                                 var address = btnStationDetial2.agvAddress.Replace("上料按钮", "");
-                                WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new c<string>(address));
+                                WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new AgvRequest<string>(address));
                                 station.btnRequestTime = DateTime.Now;
                                 if (response.status)
                                 {
@@ -316,7 +316,7 @@ namespace Socket测试工具
                         if (btnStationDetial2.status == 1 && stationDetial.status == 1)
                         {
                             var address = btnStationDetial2.agvAddress.Replace("按钮", "");
-                            WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new c<string>(address));
+                            WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new AgvRequest<string>(address));
                             station.btnRequestTime = DateTime.Now;
 
                             if (response.status)
@@ -362,7 +362,7 @@ namespace Socket测试工具
                             if (btnStationDetial2.status == 1)
                             {
                                 var address = btnStationDetial2.agvAddress.Replace("上料按钮", "");
-                                WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new c<string>(address));
+                                WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new AgvRequest<string>(address));
                                 if (response.status)
                                 {
                                     if (Convert.ToInt32(response.data) == 1)
@@ -406,7 +406,7 @@ namespace Socket测试工具
                         if (btnStationDetial2.status == 1 && stationDetial.status == 1)
                         {
                             var address = btnStationDetial2.agvAddress.Replace("按钮", "");
-                            WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new c<string>(address));
+                            WebResponse response = HttpRequest.Post("http://127.0.0.1:8098/api/WIFI/Rolloffcall", new AgvRequest<string>(address));
                             if (response.status)
                             {
                                 if (Convert.ToInt32(response.data) == 1)

@@ -3,9 +3,9 @@ namespace Socket测试工具.Http
     /// <summary>
     /// 请求AGV调度的参数
     /// </summary>
-    public class c<T>
+    public class AgvRequest<T>
     {
-        public c(T data)
+        public AgvRequest(T data)
         {
             this.data = data;
         }
