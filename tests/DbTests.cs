@@ -117,28 +117,28 @@ namespace Tests
         {
             Row("delete from base_ware_location where upper_code='TEST01'");
             Row("insert into base_ware_location select '0A000000-0000-0000-0000-00000000000A','TEST01',down_code,area,equipment_type,name,logic_layer,logic_col,logic_row,location_state,status,created_user,created_time,gd1,gd2,gd3,gd4,update_time,order_num,light_color,task,tpgd,wireless_time from base_ware_location where upper_code='ZJLK01'");
-            Assert.Equal("TEST01", LoctionService.lcotionFind("TEST01").upper_code);
-            Assert.Null(LoctionService.lcotionFind("无").upper_code);
+            Assert.Equal("TEST01", LoctionService.locationFind("TEST01").upper_code);
+            Assert.Null(LoctionService.locationFind("无").upper_code);
 
-            LoctionService.lcotioUpdate("TEST01", 1, "LocationState_Stored", null, "张三");
-            var found = LoctionService.lcotionFind("TEST01");
+            LoctionService.locationUpdate("TEST01", 1, "LocationState_Stored", null, "张三");
+            var found = LoctionService.locationFind("TEST01");
             Assert.Equal(("LocationState_Stored", 1, "张三"), (found.location_state, found.tpgd, found.created_user));
             Assert.True((DateTime.Now - found.created_time).TotalSeconds < 5);
 
             LoctionService.locationUpdate_Lock("TEST01", "锁定");
-            Assert.Equal("锁定", LoctionService.lcotionFind("TEST01").created_user);
+            Assert.Equal("锁定", LoctionService.locationFind("TEST01").created_user);
 
             LoctionService.locationUpdate_Lock_GF("TEST01", "挂放", 1, 0, 1, 0);
-            found = LoctionService.lcotionFind("TEST01");
+            found = LoctionService.locationFind("TEST01");
             Assert.Equal(("挂放", 1, 0, 1, 0), (found.created_user, found.gd1, found.gd2, found.gd3, found.gd4));
 
             LoctionService.locationUpdateGD("TEST01", "LocationState_Empty", 0, 0, 1, 0, 1, "光电");
-            found = LoctionService.lcotionFind("TEST01");
+            found = LoctionService.locationFind("TEST01");
             Assert.Equal(("LocationState_Empty", 0, 0, 1, 0, 1, "光电"), (found.location_state, found.tpgd, found.gd1, found.gd2, found.gd3, found.gd4, found.created_user));
 
             //读取失败要让调用方知道，不当作空料位
             Row("update base_ware_location set task=NULL where upper_code='TEST01'");
-            Assert.ThrowsAny<Exception>(() => LoctionService.lcotionFind("TEST01"));
+            Assert.ThrowsAny<Exception>(() => LoctionService.locationFind("TEST01"));
         }
 
         [Fact]

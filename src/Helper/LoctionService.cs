@@ -11,7 +11,7 @@ namespace Socket测试工具
         /// <summary>
         /// 查询并返回线路数据对象
         /// </summary>
-        public static base_ware_location lcotionFind(string uper)
+        public static base_ware_location locationFind(string uper)
         {
             System.Data.SqlClient.SqlDataReader sqlDataReader = null;
             base_ware_location path = null;
@@ -74,7 +74,7 @@ namespace Socket测试工具
         /// <summary>
         /// 重置数据库料位状态
         /// </summary>
-        public static void lcotioUpdate(string upper_code, int tpgd, string loctionState, StationInfo stationInfo, string user)
+        public static void locationUpdate(string upper_code, int tpgd, string loctionState, StationInfo stationInfo, string user)
         {
              
             System.Data.SqlClient.SqlConnection conn = SqlConnect.getConn();
