@@ -14,7 +14,6 @@ namespace Socket测试工具
         public static base_ware_location locationFind(string uper)
         {
             System.Data.SqlClient.SqlDataReader sqlDataReader = null;
-            base_ware_location path = null;
             System.Data.SqlClient.SqlConnection conn = SqlConnect.getConn();
             base_ware_location location = new base_ware_location();
             try
@@ -28,7 +27,7 @@ namespace Socket测试工具
                 sqlDataReader = sql_command.ExecuteReader();
                 while (sqlDataReader.Read())
                 {
-                    path = new base_ware_location()
+                    location = new base_ware_location()
                     {
                         upper_code = sqlDataReader.GetString(1),
                         down_code = sqlDataReader.GetString(2),
@@ -52,7 +51,6 @@ namespace Socket测试工具
                         task = sqlDataReader.GetInt32(20),
                         tpgd = sqlDataReader.GetInt32(21),
                     };
-                    location = path;
 
                 }
             }

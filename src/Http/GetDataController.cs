@@ -116,8 +116,7 @@ namespace Socket测试工具.Http
             WebResponse webResponse = new WebResponse();
             try
             {
-                Doordetails Door = new Doordetails();
-                Door = JsonConvert.DeserializeObject<Doordetails>(query);
+                Doordetails Door = JsonConvert.DeserializeObject<Doordetails>(query);
                 StationInfo stationInfo = FormMain.stationInfos.FirstOrDefault(t => t.group == Door.DoorName && t.isLight);
                 if (stationInfo == null)
                 {
@@ -133,7 +132,7 @@ namespace Socket测试工具.Http
                         if (DetialsInfo.status==0)//关门状态
                         {
                                
-                            var task=FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
+                            FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
                             var DoorInfo= stationInfo.stationDetials.Find(d => d.stationIndex == 6);
                             if (DoorInfo.status == -1)//如果门掉线了
                             {
@@ -158,7 +157,7 @@ namespace Socket测试工具.Http
                             }
                             else if (DoorInfo.status == 1)
                             {
-                                var task = FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
+                                FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
                                 var Doorrockinfo = stationInfo.stationDetials.Find(d => d.stationIndex == 6);
                                 if (Doorrockinfo.status == -1)//如果门掉线了
                                 {
@@ -193,7 +192,7 @@ namespace Socket测试工具.Http
                         }
                         else if (DoorInfo.status == 1)
                         {
-                            var task = FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
+                            FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
                             if (DoorInfo.status == 1)
                             {
                                 webResponse.Success(2, "开门到位");
@@ -205,7 +204,7 @@ namespace Socket测试工具.Http
                         }
                         else if (DoorInfo.status == 0)
                         {
-                            var task = FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
+                            FormMain.pelvoTo.WriteForWait(stationInfo.ip, true, 0);//开门
                             if (DoorInfo.status != 1)
                             {
                                 webResponse.Success(3, "门未到位");
@@ -217,7 +216,7 @@ namespace Socket测试工具.Http
                 }
                 else //关门请求
                 {
-                        var task = FormMain.pelvoTo.Write(stationInfo.ip, false, 0);
+                        FormMain.pelvoTo.Write(stationInfo.ip, false, 0);
                         var DoorInfo = stationInfo.stationDetials.Find(d => d.stationIndex == 5);
                       
                         if (DoorInfo.status == -1)//如果门掉线了

@@ -580,7 +580,7 @@ namespace Socket测试工具
                                             wareLoacation.gd4 = GD4.status;
                                             wareLoacation.wireless_time = DateTime.Now;
 
-                                            var aaaa = db.Updateable(wareLoacation).WhereColumns(it => new {
+                                            db.Updateable(wareLoacation).WhereColumns(it => new {
                                                 id = it.id
                                             }).UpdateColumns(d => new
                                             {
@@ -605,7 +605,7 @@ namespace Socket测试工具
                                             wareLoacation.wireless_time = DateTime.Now;
 
 
-                                            var aaaa = db.Updateable(wareLoacation).WhereColumns(it => new {
+                                            db.Updateable(wareLoacation).WhereColumns(it => new {
                                                 id = it.id
                                             }).UpdateColumns(d => new
                                             {

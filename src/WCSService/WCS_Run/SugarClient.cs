@@ -25,7 +25,6 @@ namespace WCSService.WCS_Run
             });
             _sqlSugar.Aop.OnLogExecuting = (sql, pars) =>//SQL执行中前
             {
-                string a = $"{sql}" + "\r\n";
             };
             return _sqlSugar;
         }
