@@ -15,11 +15,11 @@ namespace Socket测试工具
             byte[] data = new byte[8];
             if (flag)
             {
-                data = new byte[] { 0x01, 0x05, 0x00, (byte)index, (byte)0xFF, 0x00, openLight[index], openLightChecksum[index] };
+                data = new byte[] { 0x01, 0x05, 0x00, (byte)index, 0xFF, 0x00, openLight[index], openLightChecksum[index] };
             }
             else
             {
-                data = new byte[] { 0x01, 0x05, 0x00, (byte)index, (byte)0x00, 0x00, closeLight[index], closeLightChecksum[index] };
+                data = new byte[] { 0x01, 0x05, 0x00, (byte)index, 0x00, 0x00, closeLight[index], closeLightChecksum[index] };
             }
 
             return data;
@@ -33,7 +33,7 @@ namespace Socket测试工具
 
             for (int j = 0; j < 6; j++)
             {
-                int a = (oldData[3] >> ((j))) & 1;
+                int a = (oldData[3] >> j) & 1;
                 btnLight[j] = (a == 0);
             }
 
