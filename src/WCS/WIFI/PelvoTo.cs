@@ -24,7 +24,7 @@ namespace Socket测试工具
         {
             Thread thread = new Thread(new ThreadStart(() =>
             {
-                while (Tag)
+                while (isRunning)
                 {
                     try
                     {
@@ -443,7 +443,7 @@ namespace Socket测试工具
         {
             Thread thread = new Thread(new ThreadStart(() =>
             {
-                while (Tag)
+                while (isRunning)
                 {
                     try
                     {
@@ -679,7 +679,7 @@ namespace Socket测试工具
         {
             Thread thread = new Thread(new ThreadStart(() =>
             {
-                while (Tag)
+                while (isRunning)
                 {
                     try
                     {
@@ -725,7 +725,7 @@ namespace Socket测试工具
         FreeDB freeDB = new FreeDB();
         public PelvoTo(int port)
         {
-            Tag = true;
+            isRunning = true;
             //正在运行则先释放
             if (m_service != null && m_service.ServerState == ServerState.Running)
             {
@@ -1001,7 +1001,7 @@ namespace Socket测试工具
         {
             Thread thread = new Thread(new ThreadStart(() =>
             {
-                while (Tag)
+                while (isRunning)
                 {
                     try
                     {
@@ -1041,7 +1041,7 @@ namespace Socket测试工具
             }
             finally
             {
-                Tag = false;
+                isRunning = false;
             }
         }
 
@@ -1050,6 +1050,6 @@ namespace Socket测试工具
             return m_service.ServerState == ServerState.Running;
         }
 
-        private static bool Tag = true;
+        private static bool isRunning = true;
     }
 }
